@@ -128,7 +128,7 @@ namespace Paranoia
                 return;
             }
 
-            GameObject figure = FakeFigure.FromPrefab(prefab, at, AttackSound(prefab));
+            FakeFigure figure = FakeFigure.FromPrefab(prefab, at, AttackSound(prefab));
             if (figure != null)
             {
                 Plugin.Log.LogInfo($"Hallucination: fiende ({prefab.name}) vid {at}.");
@@ -155,7 +155,7 @@ namespace Paranoia
                 return;
             }
 
-            GameObject figure = FakeFigure.FromAvatar(subject, at);
+            FakeFigure figure = FakeFigure.FromAvatar(subject, at);
             if (figure != null)
             {
                 Plugin.Log.LogInfo(subject == player ? $"Hallucination: dubbelgångare vid {at}." : $"Hallucination: {subject.playerName} vid {at}.");
