@@ -13,6 +13,8 @@ using Object = UnityEngine.Object;
 
 const float Step = 0.05f;
 int teammates = args.Length > 0 ? int.Parse(args[0]) : 1;
+// The same round each time.
+UnityEngine.Random.InitState(2);
 GameObject manager = new GameObject("BepInEx_Manager");
 Object.DontDestroyOnLoad(manager);
 manager.AddComponent<Plugin>();

@@ -233,7 +233,12 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static readonly System.Random source = new System.Random();
+        private static System.Random source = new System.Random();
+
+        public static void InitState(int seed)
+        {
+            source = new System.Random(seed);
+        }
 
         /// <summary>Between 0 and 1.</summary>
         public static float value => (float)source.NextDouble();
