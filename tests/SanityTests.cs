@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,7 +19,7 @@ namespace Paranoia.Tests
 
         private static void AssertColor(Color expected, Color actual)
         {
-            Assert.True(Mathf.Max(Mathf.Max(System.Math.Abs(expected.r - actual.r), System.Math.Abs(expected.g - actual.g)), System.Math.Abs(expected.b - actual.b)) < 0.01f);
+            Assert.True(Math.Abs(expected.r - actual.r) < 0.01f && Math.Abs(expected.g - actual.g) < 0.01f && Math.Abs(expected.b - actual.b) < 0.01f);
         }
 
         [Fact]
@@ -112,7 +113,8 @@ namespace Paranoia.Tests
             CanvasGroup banner = Object.FindAnyObjectByType<CanvasGroup>();
             RawImage text = Object.FindObjectsOfType<RawImage>().Single(image => image.name == "Text");
             Assert.Equal(1f, banner.alpha);
-            Assert.Equal(420f * 140f / 420f, text.rectTransform.sizeDelta.y);
+            // 420 wide, at the 420 x 140 image's aspect.
+            Assert.Equal(140f, text.rectTransform.sizeDelta.y);
             AssertColor(new Color(0.45f, 1f, 0.45f), text.color);
 
             // At 100: yellow from half the threshold, red below it.

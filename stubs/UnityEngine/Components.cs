@@ -70,8 +70,6 @@ namespace UnityEngine
 
     public enum AnimatorControllerParameterType
     {
-        Float = 1,
-        Int = 3,
         Bool = 4,
         Trigger = 9
     }
@@ -125,7 +123,6 @@ namespace UnityEngine
 
     public enum FFTWindow
     {
-        Rectangular = 0,
         BlackmanHarris = 5
     }
 
@@ -163,7 +160,6 @@ namespace UnityEngine
 
     public enum TextureWrapMode
     {
-        Repeat = 0,
         Clamp = 1
     }
 
@@ -202,9 +198,7 @@ namespace UnityEngine
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     public sealed class Canvas : Behaviour
@@ -238,7 +232,6 @@ namespace UnityEngine.UI
 
         public enum ScaleMode
         {
-            ConstantPixelSize = 0,
             ScaleWithScreenSize = 1
         }
     }
