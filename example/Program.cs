@@ -80,7 +80,8 @@ for (int frame = 1; frame * Step <= 300f; frame++)
         Say($"hears: \"{source.clip.name}\", {Where(source.transform.position)}");
     }
 
-    foreach (Transform figure in Object.FindObjectsOfType<Transform>().Where(t => t.name == "Paranoia Enemy" || t.name == "Paranoia Teammate"))
+    Transform[] objects = Object.FindObjectsOfType<Transform>();
+    foreach (Transform figure in objects.Where(t => t.name == "Paranoia Enemy" || t.name == "Paranoia Teammate"))
     {
         string kind = figure.name == "Paranoia Enemy" ? "fake enemy" : teammates == 0 ? "double of you" : "fake teammate";
         if (!figures.TryGetValue(figure, out var seen))
@@ -97,7 +98,7 @@ for (int frame = 1; frame * Step <= 300f; frame++)
 
     foreach (Transform gone in figures.Keys.Where(figure => figure == null).ToList())
     {
-        int now = Object.FindObjectsOfType<Transform>().Count(t => t.name == "Teleport Effect(Clone)");
+        int now = objects.Count(t => t.name == "Teleport Effect(Clone)");
         Say(now > effects ? $"screen: the {figures[gone].kind} vanishes in a teleport effect" : $"screen: the {figures[gone].kind} is gone, never looked at");
         effects = now;
         figures.Remove(gone);
@@ -109,7 +110,7 @@ for (int frame = 1; frame * Step <= 300f; frame++)
         Say($"scare: the camera shakes, hears \"{AudioScare.instance.clip.name}\"");
     }
 
-    Transform scareEffect = Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == "Paranoia Scare");
+    Transform scareEffect = objects.FirstOrDefault(t => t.name == "Paranoia Scare");
     if (scareEffect != null && scareEffect != lastScare && CameraZoom.Instance.time == Time.time)
     {
         lastScare = scareEffect;
