@@ -40,6 +40,7 @@ namespace Paranoia
         private float headMaxAngle = 45f;
         private readonly float[] spectrum = new float[256];
         private readonly List<Animator> animators = new List<Animator>();
+        private readonly List<Mesh> bakedMeshes = new List<Mesh>();
 
         internal static FakeFigure FromPrefab(GameObject prefab, Vector3 position, Sound attack)
         {
@@ -209,6 +210,7 @@ namespace Paranoia
                     // Skinned meshes are baked to a static mesh, freezing the current animation
                     // pose.
                     skinned.BakeMesh(mesh);
+                    bakedMeshes.Add(mesh);
                 }
                 // Disabled or inactive renderers are skipped so the copy shows only what is
                 // visible now.
@@ -233,6 +235,12 @@ namespace Paranoia
                 if (part.Value) part.Key.SetParent(head, true);
             }
             return copied;
+        }
+
+        private void OnDestroy()
+        {
+            // Baked meshes belong to the figure alone, so they are freed with it.
+            foreach (Mesh mesh in bakedMeshes) Destroy(mesh);
         }
 
         private void LateUpdate()
