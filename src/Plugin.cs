@@ -54,8 +54,7 @@ namespace Paranoia
             // PatchAll scans this assembly for [HarmonyPatch] classes, which is how
             // RoundDirectorStartPatch is applied.
             new Harmony(Guid).PatchAll();
-            // This log text repeats the version by hand; keep it in step with Version.
-            Log.LogInfo("Paranoia 0.2.0 laddad.");
+            Log.LogInfo($"Paranoia {Version} laddad.");
         }
     }
 
