@@ -2,8 +2,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
-using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace Paranoia
 {
